@@ -862,9 +862,9 @@ namespace WebRequestDemo
         /// <summary>
         /// Runs on the UI thread. The input is "&lt;row&gt;#&lt;reply&gt;", split at the first '#';
         /// for example, "12#..." targets row 12. The checks run in order: a reply containing
-        /// "error" marks the row as failed, one containing "no" marks it unregistered, and one
-        /// containing '|' is read as registration|...|expiry with dates in dd-mon-yyyy form.
-        /// Anything else is shown as it stands.
+        /// "error" marks the row as failed, one containing "no" but no '|' marks it unregistered,
+        /// and one containing '|' is read as registration|...|expiry with dates in dd-mon-yyyy
+        /// form, so "nov" in a date does not count as "no". Anything else is shown as it stands.
         /// </summary>
         private void AppendResult(string htmlCode)
         {
@@ -897,7 +897,7 @@ namespace WebRequestDemo
             }
             else
             {
-                if (htmlCode.IndexOf("no") > -1)
+                if (htmlCode.IndexOf("no") > -1 && htmlCode.IndexOf("|") < 0)
                 {
                     sss = "未注册";
                     // Free names go both to textBox1 and to 未注册.txt.
@@ -1113,7 +1113,14 @@ namespace WebRequestDemo
         private void Form1_Load(object sender, EventArgs e)
         {
 
-            System.Diagnostics.Process.Start("http://www.forum.example");
+            try
+            {
+                System.Diagnostics.Process.Start("http://www.forum.example");
+            }
+            catch
+            {
+
+            }
         }
 
         /// <summary>
@@ -1123,7 +1130,14 @@ namespace WebRequestDemo
         private void timer2_Tick(object sender, EventArgs e)
         {
 
-            System.Diagnostics.Process.Start("http://www.forum.example/forum.php?mod=forumdisplay&fid=57");
+            try
+            {
+                System.Diagnostics.Process.Start("http://www.forum.example/forum.php?mod=forumdisplay&fid=57");
+            }
+            catch
+            {
+
+            }
             timer2.Enabled = false;
         }
 
