@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
-// The lookup tests share port 80, and every test drives forms on its own thread.
+// The lookup tests share port 80, and the form tests share one display.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace WebRequestDemo.Tests
