@@ -764,13 +764,17 @@ namespace WebRequestDemo
         /// <summary>
         /// The button text doubles as the state. Start or Continue resumes dispatching; otherwise
         /// dispatching pauses. Pausing stops only new lookups: threads already running still finish
-        /// and fill in their rows.
+        /// and fill in their rows. With no rows there is nothing to dispatch, and nothing starts.
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
             //开始() 暂停() 继续
             if (btnstar.Text == "开始查询" || btnstar.Text == "继续查询")
             {
+                if (listView1.Items.Count == 0)
+                {
+                    return;
+                }
                 timer1.Start();
                 btnstar.Text = "暂停";
             }
@@ -811,7 +815,7 @@ namespace WebRequestDemo
         /// <summary>
         /// Fires every 10 ms and starts at most one lookup per tick, only while count is below
         /// mayis.Value. With mayis at 5, up to five lookups run at once, and a tick at the limit
-        /// does nothing. With no rows, Items[Pii] throws.
+        /// does nothing. button1_Click starts it only once rows exist.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
@@ -845,7 +849,7 @@ namespace WebRequestDemo
         /// <summary>
         /// Invoke blocks the worker until AppendResult finishes on the UI thread. Exceptions from
         /// AppendResult, such as an unexpected reply format, are swallowed here, so the worker
-        /// thread ends quietly.
+        /// thread ends quietly; a reply that does not parse leaves error in its row.
         /// </summary>
         private void AppendResultFun(string htmlCode)
         {
@@ -908,6 +912,9 @@ namespace WebRequestDemo
                 {
                     if (htmlCode.IndexOf("|") > -1)
                     {
+                        // Stays until the reply parses: fewer than three fields or an unknown
+                        // month throws below.
+                        listView1.Items[num1].SubItems[3].Text = "error";
                         sss = htmlCode;
                         string[] split = HTML.Split('|');
                         foreach (string s in split)

@@ -72,8 +72,15 @@ namespace WebRequestDemo.Tests
         {
             using (Form1 form = Ui.ShowForm())
             {
+                // With no rows yet, 开始查询 starts nothing.
+                Button start = Ui.Field<Button>(form, "btnstar");
+                start.PerformClick();
+                Thread.Sleep(50);
+                Application.DoEvents();
+                Assert.Equal("开始查询", start.Text);
+
                 ListView rows = AddRows(form, "free.com");
-                Ui.Field<Button>(form, "btnstar").PerformClick();
+                start.PerformClick();
                 Ui.PumpUntil(() => rows.Items[0].SubItems[2].Text == "完成");
                 Assert.Equal("error", rows.Items[0].SubItems[3].Text);
                 Assert.Equal("", Ui.Field<TextBox>(form, "textBox1").Text);
