@@ -12,8 +12,8 @@ using System.Threading;
 namespace WebRequestDemo
 {
     /// <summary>
-    /// Carries one lookup's request to a worker thread. Pll is the listView1 row index, which comes
-    /// back with the result so the reply can find its row.
+    /// Carries one lookup's request to a worker thread. RowIndex is the listView1 row index, which
+    /// comes back with the result so the reply can find its row.
     /// </summary>
     class Parameter
     {
@@ -21,15 +21,15 @@ namespace WebRequestDemo
         string _args;
         string _method;
         string _cookie;
-        int _pll;
+        int _rowIndex;
 
-        public Parameter(string url, string args, string method, string cookie, int pll)
+        public Parameter(string url, string args, string method, string cookie, int rowIndex)
         {
             this.Url = url;
             this.Args = args;
             this.Method = method;
             this.Cookie = cookie;
-            this.Pll = pll;
+            this.RowIndex = rowIndex;
         }
 
         public string Url
@@ -80,15 +80,15 @@ namespace WebRequestDemo
             }
         }
 
-        public int Pll
+        public int RowIndex
         {
             get
             {
-                return _pll;
+                return _rowIndex;
             }
             set
             {
-                _pll = value;
+                _rowIndex = value;
             }
         }
     }
@@ -96,8 +96,8 @@ namespace WebRequestDemo
 
     /// <summary>
     /// Lists domains in listView1 with columns ID, name, status, registration and expiry. timer1
-    /// starts background lookups, capped by mayis.Value, and the results come back to the UI thread
-    /// through AppendResultFun.
+    /// starts background lookups, capped by maxThreads.Value, and the results come back to the UI
+    /// thread through AppendResultFun.
     /// </summary>
     public class Form1 : Form
     {
@@ -107,7 +107,7 @@ namespace WebRequestDemo
         private Button btnstar;
         private System.Windows.Forms.Timer timer1;
         private System.ComponentModel.IContainer components = null;
-        private Random reum = new Random();
+        private Random random = new Random();
 
         private ListView listView1;
         private ColumnHeader columnHeader1;
@@ -117,7 +117,7 @@ namespace WebRequestDemo
         /// <summary>
         /// Index of the next listView1 row that timer1 will dispatch.
         /// </summary>
-        private int Pii;
+        private int nextRow;
         private Button BtnLoadNum;
         private OpenFileDialog openFileDialog1;
         private ColumnHeader columnHeader7;
@@ -125,14 +125,14 @@ namespace WebRequestDemo
         private Label label1;
         private Label label2;
         private TextBox textBox2;
-        private NumericUpDown mayis;
+        private NumericUpDown maxThreads;
         /// <summary>
         /// Number of lookups in flight. It is raised in timer1_Tick and lowered in AppendResult,
         /// and both run on the UI thread.
         /// </summary>
         private int count = 0;
-        private Label dayii;
-        private Label mayii;
+        private Label threadsLabel;
+        private Label activeThreads;
         private Button button2;
         private Label dm1;
         private Label label3;
@@ -178,9 +178,9 @@ namespace WebRequestDemo
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
             this.textBox2 = new System.Windows.Forms.TextBox();
-            this.mayis = new System.Windows.Forms.NumericUpDown();
-            this.dayii = new System.Windows.Forms.Label();
-            this.mayii = new System.Windows.Forms.Label();
+            this.maxThreads = new System.Windows.Forms.NumericUpDown();
+            this.threadsLabel = new System.Windows.Forms.Label();
+            this.activeThreads = new System.Windows.Forms.Label();
             this.button2 = new System.Windows.Forms.Button();
             this.dm1 = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
@@ -190,7 +190,7 @@ namespace WebRequestDemo
             this.label4 = new System.Windows.Forms.Label();
             this.label5 = new System.Windows.Forms.Label();
             this.timer2 = new System.Windows.Forms.Timer(this.components);
-            ((System.ComponentModel.ISupportInitialize)(this.mayis)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.maxThreads)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.dmnum)).BeginInit();
             this.SuspendLayout();
             // 
@@ -303,35 +303,35 @@ namespace WebRequestDemo
             this.textBox2.Size = new System.Drawing.Size(168, 181);
             this.textBox2.TabIndex = 9;
             // 
-            // mayis
+            // maxThreads
             // 
-            this.mayis.Location = new System.Drawing.Point(59, 410);
-            this.mayis.Name = "mayis";
-            this.mayis.Size = new System.Drawing.Size(43, 21);
-            this.mayis.TabIndex = 10;
-            this.mayis.Value = new decimal(new int[4] {
+            this.maxThreads.Location = new System.Drawing.Point(59, 410);
+            this.maxThreads.Name = "maxThreads";
+            this.maxThreads.Size = new System.Drawing.Size(43, 21);
+            this.maxThreads.TabIndex = 10;
+            this.maxThreads.Value = new decimal(new int[4] {
             5,
             0,
             0,
             0});
             // 
-            // dayii
+            // threadsLabel
             // 
-            this.dayii.AutoSize = true;
-            this.dayii.Location = new System.Drawing.Point(12, 417);
-            this.dayii.Name = "dayii";
-            this.dayii.Size = new System.Drawing.Size(41, 12);
-            this.dayii.TabIndex = 11;
-            this.dayii.Text = "线程：";
+            this.threadsLabel.AutoSize = true;
+            this.threadsLabel.Location = new System.Drawing.Point(12, 417);
+            this.threadsLabel.Name = "threadsLabel";
+            this.threadsLabel.Size = new System.Drawing.Size(41, 12);
+            this.threadsLabel.TabIndex = 11;
+            this.threadsLabel.Text = "线程：";
             // 
-            // mayii
+            // activeThreads
             // 
-            this.mayii.AutoSize = true;
-            this.mayii.Location = new System.Drawing.Point(108, 417);
-            this.mayii.Name = "mayii";
-            this.mayii.Size = new System.Drawing.Size(71, 12);
-            this.mayii.TabIndex = 12;
-            this.mayii.Text = "活动线程：0";
+            this.activeThreads.AutoSize = true;
+            this.activeThreads.Location = new System.Drawing.Point(108, 417);
+            this.activeThreads.Name = "activeThreads";
+            this.activeThreads.Size = new System.Drawing.Size(71, 12);
+            this.activeThreads.TabIndex = 12;
+            this.activeThreads.Text = "活动线程：0";
             // 
             // button2
             // 
@@ -438,9 +438,9 @@ namespace WebRequestDemo
             this.Controls.Add(this.label3);
             this.Controls.Add(this.dm1);
             this.Controls.Add(this.button2);
-            this.Controls.Add(this.mayii);
-            this.Controls.Add(this.dayii);
-            this.Controls.Add(this.mayis);
+            this.Controls.Add(this.activeThreads);
+            this.Controls.Add(this.threadsLabel);
+            this.Controls.Add(this.maxThreads);
             this.Controls.Add(this.textBox2);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
@@ -452,7 +452,7 @@ namespace WebRequestDemo
             this.Name = "Form1";
             this.Text = "域名查询助手1.0 【示例论坛 www.forum.example】";
             this.Load += new System.EventHandler(this.Form1_Load);
-            ((System.ComponentModel.ISupportInitialize)(this.mayis)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.maxThreads)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dmnum)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -707,7 +707,7 @@ namespace WebRequestDemo
         /// Maps a lowercase three-letter month abbreviation to a two-digit month. Any other input,
         /// including a capitalised one, gives "".
         /// </summary>
-        private string myf(string a)
+        private string MonthNumber(string a)
         {
             string s = "";
             if (a == "jan")
@@ -805,7 +805,7 @@ namespace WebRequestDemo
                 {
                     html_data = "error";
                 }
-                AppendResultFun(Convert.ToString(p.Pll) + "#" + html_data);
+                AppendResultFun(Convert.ToString(p.RowIndex) + "#" + html_data);
                 #endregion
             }
         }
@@ -814,30 +814,30 @@ namespace WebRequestDemo
 
         /// <summary>
         /// Fires every 10 ms and starts at most one lookup per tick, only while count is below
-        /// mayis.Value. With mayis at 5, up to five lookups run at once, and a tick at the limit
-        /// does nothing. button1_Click starts it only once rows exist.
+        /// maxThreads.Value. With maxThreads at 5, up to five lookups run at once, and a tick at the
+        /// limit does nothing. button1_Click starts it only once rows exist.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
 
-            if (count < mayis.Value)
+            if (count < maxThreads.Value)
             {
-                string Dname = listView1.Items[Pii].SubItems[1].Text; ;
-                Parameter parameter = new Parameter("http://chaojizhan.com/whois.asp?domain=" + Dname + "&anticache=473", "", "GET", "", Pii);
-                listView1.Items[Pii].SubItems[2].Text = "查询中..";
+                string Dname = listView1.Items[nextRow].SubItems[1].Text; ;
+                Parameter parameter = new Parameter("http://chaojizhan.com/whois.asp?domain=" + Dname + "&anticache=473", "", "GET", "", nextRow);
+                listView1.Items[nextRow].SubItems[2].Text = "查询中..";
 
                 count++;
-                mayii.Text = "活动线程：" + Convert.ToString(count);
+                activeThreads.Text = "活动线程：" + Convert.ToString(count);
 
                 System.Threading.Thread thd = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(demoTh));
                 thd.IsBackground = true;
                 thd.Start(parameter);
 
-                // Pii advances only while rows remain. Dispatching the last row disables timer1
-                // and leaves Pii on that row.
-                if (Pii < listView1.Items.Count - 1)
+                // nextRow advances only while rows remain. Dispatching the last row disables timer1
+                // and leaves nextRow on that row.
+                if (nextRow < listView1.Items.Count - 1)
                 {
-                    Pii++;
+                    nextRow++;
                 }
                 else
                 {
@@ -893,7 +893,7 @@ namespace WebRequestDemo
                 myMutex.ReleaseMutex();
             }
 
-            mayii.Text = "活动线程：" + Convert.ToString(count);
+            activeThreads.Text = "活动线程：" + Convert.ToString(count);
             string Domain = listView1.Items[num1].SubItems[1].Text;
             if (htmlCode.IndexOf("error") > -1)
             {
@@ -934,7 +934,7 @@ namespace WebRequestDemo
                             Console.WriteLine(s.ToString());
                         }
 
-                        split123[1] = myf(split123[1]);
+                        split123[1] = MonthNumber(split123[1]);
 
                         sss = split123[2].Trim() + "-" + split123[1].Trim() + "-" + split123[0].Trim();
 
@@ -968,7 +968,7 @@ namespace WebRequestDemo
                             Console.WriteLine(s.ToString());
                         }
 
-                        split456[1] = myf(split456[1]);
+                        split456[1] = MonthNumber(split456[1]);
 
                         sss = split456[2].Trim() + "-" + split456[1].Trim() + "-" + split456[0].Trim();
                     }
@@ -1022,7 +1022,7 @@ namespace WebRequestDemo
         /// </summary>
         public string GetLowerCase()
         {
-            int d = reum.Next(97, 123);
+            int d = random.Next(97, 123);
             return ((char)d).ToString();
         }
 
@@ -1054,7 +1054,7 @@ namespace WebRequestDemo
                     split[j] = split1[j];
                     if (split[j] == "数字")
                     {
-                        renm = reum.Next(10);
+                        renm = random.Next(10);
                         split[j] = renm.ToString();
                     }
                     if (split[j] == "字母")

@@ -53,7 +53,7 @@ namespace WebRequestDemo.Tests
                     Assert.Equal(new[] { "2025-11-08", (today.Year + 2) + "-11-23" }, Dates(rows.Items[3]));
                     Assert.Equal(new[] { "free.com" }, Ui.Field<TextBox>(form, "textBox1").Lines.Where(l => l != ""));
                     Assert.Equal(new[] { "soon.com" }, Ui.Field<TextBox>(form, "textBox2").Lines.Where(l => l != ""));
-                    Assert.Equal("活动线程：0", Ui.Field<Label>(form, "mayii").Text);
+                    Assert.Equal("活动线程：0", Ui.Field<Label>(form, "activeThreads").Text);
                     Assert.Equal("free.com" + Environment.NewLine, File.ReadAllText(freeFile).Substring((freeBefore ?? "").Length));
                     Assert.Equal("soon.com" + Environment.NewLine, File.ReadAllText(expiringFile).Substring((expiringBefore ?? "").Length));
                 }
