@@ -529,7 +529,6 @@ namespace WebRequestDemo
                 NetworkStream stream = null;
                 StreamReader streamReader = null;
                 resonpn = new byte[0];
-                List<char> defstr = new List<char>();
                 try
                 {
                     stream = clien.GetStream();
@@ -822,7 +821,7 @@ namespace WebRequestDemo
 
             if (count < maxThreads.Value)
             {
-                string Dname = listView1.Items[nextRow].SubItems[1].Text; ;
+                string Dname = listView1.Items[nextRow].SubItems[1].Text;
                 Parameter parameter = new Parameter("http://chaojizhan.com/whois.asp?domain=" + Dname + "&anticache=473", "", "GET", "", nextRow);
                 listView1.Items[nextRow].SubItems[2].Text = "查询中..";
 
@@ -876,7 +875,6 @@ namespace WebRequestDemo
             htmlCode = htmlCode.Substring(htmlCode.IndexOf("#") + 1, htmlCode.Length - htmlCode.IndexOf("#") - 1);
             string sss = "";
             string STime = "";
-            string HTML = htmlCode;
 
             try
             {
@@ -915,8 +913,7 @@ namespace WebRequestDemo
                         // Stays until the reply parses: fewer than three fields or an unknown
                         // month throws below.
                         listView1.Items[num1].SubItems[3].Text = "error";
-                        sss = htmlCode;
-                        string[] split = HTML.Split('|');
+                        string[] split = htmlCode.Split('|');
                         foreach (string s in split)
                         {
                             Console.WriteLine(s.ToString());
@@ -1036,9 +1033,8 @@ namespace WebRequestDemo
         {
             int num,i;
             string Words = "";
-            string strr = textdm.Text as string;
+            string strr = textdm.Text;
             string[] split = strr.Split('+');
-            int renm = 0;
             string[] split1 = strr.Split('+');
             foreach (string s in split1)
             {
@@ -1054,8 +1050,7 @@ namespace WebRequestDemo
                     split[j] = split1[j];
                     if (split[j] == "数字")
                     {
-                        renm = random.Next(10);
-                        split[j] = renm.ToString();
+                        split[j] = random.Next(10).ToString();
                     }
                     if (split[j] == "字母")
                     {
