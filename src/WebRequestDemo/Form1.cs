@@ -871,16 +871,16 @@ namespace WebRequestDemo
         /// </summary>
         private void AppendResult(string htmlCode)
         {
-            int num1 = int.Parse(htmlCode.Substring(0, htmlCode.IndexOf("#")));
+            int row = int.Parse(htmlCode.Substring(0, htmlCode.IndexOf("#")));
             htmlCode = htmlCode.Substring(htmlCode.IndexOf("#") + 1, htmlCode.Length - htmlCode.IndexOf("#") - 1);
-            string sss = "";
-            string STime = "";
+            string cellText = "";
+            string registered = "";
 
             try
             {
                 myMutex.WaitOne();
                 count--;
-                this.listView1.Items[num1].SubItems[2].Text = "完成";
+                this.listView1.Items[row].SubItems[2].Text = "完成";
             }
             catch
             {
@@ -892,16 +892,16 @@ namespace WebRequestDemo
             }
 
             activeThreads.Text = "活动线程：" + Convert.ToString(count);
-            string Domain = listView1.Items[num1].SubItems[1].Text;
+            string Domain = listView1.Items[row].SubItems[1].Text;
             if (htmlCode.IndexOf("error") > -1)
             {
-                sss = "error";
+                cellText = "error";
             }
             else
             {
                 if (htmlCode.IndexOf("no") > -1 && htmlCode.IndexOf("|") < 0)
                 {
-                    sss = "未注册";
+                    cellText = "未注册";
                     // Free names go both to textBox1 and to 未注册.txt.
                     textBox1.AppendText(Domain + "\r\n");
                     saveTXT(Domain, "未注册");
@@ -912,42 +912,42 @@ namespace WebRequestDemo
                     {
                         // Stays until the reply parses: fewer than three fields or an unknown
                         // month throws below.
-                        listView1.Items[num1].SubItems[3].Text = "error";
+                        listView1.Items[row].SubItems[3].Text = "error";
                         string[] split = htmlCode.Split('|');
                         foreach (string s in split)
                         {
                             Console.WriteLine(s.ToString());
                         }
-                        sss = split[1];
-                        STime = split[0];
+                        cellText = split[1];
+                        registered = split[0];
 
-                        string DQS = split[2];
+                        string expires = split[2];
 
                         // Turns dd-mon-yyyy into yyyy-MM-dd so DateTime.Parse reads the year,
                         // month and day unambiguously.
-                        string[] split123 = DQS.Split('-');
-                        foreach (string s in split123)
+                        string[] expiresParts = expires.Split('-');
+                        foreach (string s in expiresParts)
                         {
                             Console.WriteLine(s.ToString());
                         }
 
-                        split123[1] = MonthNumber(split123[1]);
+                        expiresParts[1] = MonthNumber(expiresParts[1]);
 
-                        sss = split123[2].Trim() + "-" + split123[1].Trim() + "-" + split123[0].Trim();
+                        cellText = expiresParts[2].Trim() + "-" + expiresParts[1].Trim() + "-" + expiresParts[0].Trim();
 
-                        DateTime DateTime1 = DateTime.Parse(sss);
+                        DateTime expiryDate = DateTime.Parse(cellText);
 
                         // Today is truncated to midnight so the difference counts whole days.
-                        DateTime DateTime2 = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd"));
+                        DateTime today = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd"));
 
 
 
-                        TimeSpan DateTime3 = DateTime1 - DateTime2;//得到两个日期之间的间隔   
+                        TimeSpan remaining = expiryDate - today;//得到两个日期之间的间隔   
 
-                        int tian = DateTime3.Days;
+                        int days = remaining.Days;
                         // Days below 30 include names already expired, whose count is negative.
                         // Expiry 29 days ahead is listed; 30 days ahead is not.
-                        if (tian < 30)
+                        if (days < 30)
                         {
                             textBox2.AppendText(Domain + "\r\n");
                             saveTXT(Domain, "即将到期");
@@ -956,27 +956,27 @@ namespace WebRequestDemo
 
                         // Column 4 shows the expiry date in yyyy-MM-dd form. The registration date
                         // gets the same reformatting below and lands in column 3.
-                        listView1.Items[num1].SubItems[4].Text = sss;
+                        listView1.Items[row].SubItems[4].Text = cellText;
 
 
-                        string[] split456 = STime.Split('-');
-                        foreach (string s in split456)
+                        string[] registeredParts = registered.Split('-');
+                        foreach (string s in registeredParts)
                         {
                             Console.WriteLine(s.ToString());
                         }
 
-                        split456[1] = MonthNumber(split456[1]);
+                        registeredParts[1] = MonthNumber(registeredParts[1]);
 
-                        sss = split456[2].Trim() + "-" + split456[1].Trim() + "-" + split456[0].Trim();
+                        cellText = registeredParts[2].Trim() + "-" + registeredParts[1].Trim() + "-" + registeredParts[0].Trim();
                     }
                     else
                     {
-                        sss = htmlCode;
+                        cellText = htmlCode;
                     }
                 }
             }
             // Column 3 ends up holding the registration date, "error", "未注册", or the raw reply.
-            listView1.Items[num1].SubItems[3].Text = sss;
+            listView1.Items[row].SubItems[3].Text = cellText;
         }
 
         private void button2_Click(object sender, EventArgs e)
