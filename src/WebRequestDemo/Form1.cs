@@ -918,7 +918,6 @@ namespace WebRequestDemo
                         {
                             Console.WriteLine(s.ToString());
                         }
-                        cellText = split[1];
                         registered = split[0];
 
                         string expires = split[2];
@@ -1003,9 +1002,9 @@ namespace WebRequestDemo
 
                 for (int i = 0; i < WName.Length; i++)
                 {
-                    string Dwwww = WName[i];
+                    string name = WName[i];
                     listView1.Items.Add(i.ToString());
-                    listView1.Items[listView1.Items.Count - 1].SubItems.Add(Dwwww);
+                    listView1.Items[listView1.Items.Count - 1].SubItems.Add(name);
                     listView1.Items[listView1.Items.Count - 1].SubItems.Add("");
                     listView1.Items[listView1.Items.Count - 1].SubItems.Add("");
                     listView1.Items[listView1.Items.Count - 1].SubItems.Add("");
